@@ -166,7 +166,7 @@ namespace Qing.Std
             }
             if (args[1].Tp != TP.Str)
             {
-                return Expr.Err("写二进制文件函数参数错误", "标准输入");
+                return Expr.Err("写文本文件函数参数错误", "标准输入");
             }
             string path = args[0].Str();
             if (!path.StartsWith("/") && !path.Contains(":"))
