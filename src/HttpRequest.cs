@@ -52,9 +52,9 @@ class HttpRequest:Native{
                 foreach(var key in args[3].Obj().Map.Keys){
                     Expr v=args[3].Obj().Map[key];
                     if(v.Tp==TP.Str){
-                        req.Headers.Add(key,v.Str());
+                        req.Headers.Add(key[1..],v.Str());
                     }else{
-                        req.Headers.Add(key,v.ToStr());
+                        req.Headers.Add(key[1..],v.ToStr());
                     }
                 }
             }
