@@ -288,4 +288,51 @@ namespace Qing.Std
             return Expr.Err("#数学库@平方根函数参数错误");
         }
     }
+
+    // 随机数函数，@随机数种子重设其所用的生成器
+    internal class MathRandom : Native
+    {
+        internal static Random Rnd = new();
+        internal static readonly object Lk = new();
+        public override string Name { get; set; } = "随机数";
+        public override string Desc { get; set; } = "参数1-整数（可省），参数2-整数（可省），返回数字；无参返回[0,1)的小数，一个参数返回[0,参数1)的整数，两个参数返回[参数1,参数2)的整数";
+        public override Expr Run(List<Expr> args, Ctx ctx, Obj? obj = null, List<Expr>? namedArgs = null)
+        {
+            if (args.Any(a => a.Tp != TP.Int) || args.Count > 2) return Expr.Err("#数学库@随机数函数参数类型错误");
+            int lo = args.Count > 1 ? args[0].Int() : 0, hi = args.Count > 0 ? args[^1].Int() : 0;
+            if (args.Count > 0 && lo >= hi) return Expr.Err("#数学库@随机数函数上限须大于下限");
+            lock (Lk) return args.Count == 0 ? new Expr(TP.Float, (decimal)Rnd.NextDouble()) : new Expr(TP.Int, Rnd.Next(lo, hi));
+        }
+    }
+
+    internal class MathRandomSeek : Native
+    {
+        public override string Name { get; set; } = "随机数种子";
+        public override string Desc { get; set; } = "参数1-整数，返回空；以参数1为种子重设@随机数的生成器，同一种子给出同样的数";
+        public override Expr Run(List<Expr> args, Ctx ctx, Obj? obj = null, List<Expr>? namedArgs = null)
+        {
+            if (args.Count < 1 || args[0].Tp != TP.Int) return Expr.Err("#数学库@随机数种子函数参数类型错误");
+            lock (MathRandom.Lk) MathRandom.Rnd = new Random(args[0].Int());
+            return Expr.NoneExpr;
+        }
+    }
+
+    // 三角函数，参数1-数字（弧度），返回小数；各类只差所用的函数f
+    internal abstract class MathTrig(string name, Func<double, double> f) : Native
+    {
+        public override string Name { get; set; } = name;
+        public override string Desc { get; set; } = $"参数1-数字（弧度），返回小数；返回参数1数字的{name}值";
+        public override Expr Run(List<Expr> args, Ctx ctx, Obj? obj = null, List<Expr>? namedArgs = null)
+        {
+            if (args.Count < 1 || args[0].Tp is not (TP.Int or TP.Float)) return Expr.Err($"#数学库@{Name}函数参数类型错误");
+            return new Expr(TP.Float, (decimal)f((double)args[0].Float()));
+        }
+    }
+
+    internal class MathTan() : MathTrig("tan", Math.Tan);
+    internal class MathSin() : MathTrig("sin", Math.Sin);
+    internal class MathCos() : MathTrig("cos", Math.Cos);
+    internal class MathAtan() : MathTrig("atan", Math.Atan);
+    internal class MathAsin() : MathTrig("asin", Math.Asin);
+    internal class MathAcos() : MathTrig("acos", Math.Acos);
 }
