@@ -133,7 +133,7 @@ namespace Qing.Std
                 List<Expr>  newList= new List<Expr>();
                 foreach (var e in jsonArray as JsonArray)
                 {
-                    // Null elements are passed on with `!`.
+                    // Null elements are passed on with `!` and read as None below.
                     newList.Add( JsonNode2Expr(e!));
                 }
                 ret.Tp = TP.Arr;
@@ -152,13 +152,12 @@ namespace Qing.Std
                 return ret;
             }else
             {
-                string str = node.ToJsonString();
+                string str = node?.ToJsonString() ?? "null";
                 if (str[0] == '\"')
                 {
                     ret.Tp = TP.Str;
-                    // Cuts off the surrounding quotes from the serialized text, so escape
-                    // sequences stay as they are written in the JSON.
-                    ret.Val = str[1..(str.Length - 1)];
+                    // The node's string value, with its escape sequences decoded.
+                    ret.Val = node.GetValue<string>();
                 }
                 else if (str == "true")
                 {
