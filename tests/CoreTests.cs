@@ -90,7 +90,7 @@ public class CoreTests
     public void NamedArgumentsAndMissingParameters()
     {
         Assert.Equal("[1, 5, null]", Q.Run("@f(#a, #b, #c) { 返回 [#a, #b, #c] }\n@f(1, #b=5)").Val.ToStr());
-        Assert.Equal("#b", Q.Run("@f(#a) { 返回 #a }\n#对象 = {#f = 1}\n@取出(@f(#b = 2), 0)").Val.ToStr());
+        Assert.Equal(24, Q.Run("@生成aes密钥(#密钥长度=128)").Val.Str().Length);
     }
 
     [Fact]

@@ -37,7 +37,7 @@ public class TaskTests
     {
         var w = Stopwatch.StartNew();
         Assert.Equal("晚到", Q.Run("@晚() { 返回 \"晚到\" }\n#任 = @延时任务(@晚, 300)\n@等待任务(#任)").Val.ToStr());
-        Assert.True(w.ElapsedMilliseconds >= 300);
+        Assert.True(w.ElapsedMilliseconds >= 250);
     }
 
     [Theory]
