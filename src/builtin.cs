@@ -118,14 +118,7 @@ namespace Qing.Std
     {
         public override string Name { get; set; } = "复制";
         public override string Desc { get; set; } = "参数1-任意，返回任意；浅复制参数1，新的数组或对象持有相同的元素值";
-        protected override Expr Do(Expr a, Ctx ctx)
-        {
-            if (a.Tp == TP.Arr) return new Expr(TP.Arr, a.List!.ToList(), a.Src);
-            if (a.Tp != TP.Obj || a.Val!.GetType() != typeof(Obj)) return new Expr(a.Tp, a.Val, a.Src);
-            var n = new Obj(a.Obj().Parent);
-            lock (a.Obj().Map) foreach (var kv in a.Obj().Map) n.Map[kv.Key] = kv.Value;
-            return new Expr(TP.Obj, n, a.Src);
-        }
+        protected override Expr Do(Expr a, Ctx ctx) => a.Dup(false);
     }
 
     class Clone : OneArg
@@ -165,7 +158,7 @@ namespace Qing.Std
         public override string Desc { get; set; } = "参数1-字符串，返回任意；在当前上下文中运行参数1路径的脚本文件，相对路径从写它的脚本所在目录算起";
         protected override Expr Do(Expr a, Ctx ctx)
         {
-            var dir = a.Src is null or "" or "标准输入" ? Directory.GetCurrentDirectory() : Path.GetDirectoryName(a.Src)!;
+            var dir = new SourceDir().Run(new() { a }, ctx).Str();
             var path = Path.GetFullPath(a.Str(), dir);
             if (!File.Exists(path)) return Expr.Err(Name + "的文件不存在：" + path);
             return Load(File.ReadAllText(path), ctx, path);

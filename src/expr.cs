@@ -56,14 +56,14 @@ namespace Qing.Lang
             _ => "函数"
         };
 
-        //深拷贝：数组与对象逐层复制，函数等共用
-        public Expr Dup()
+        //拷贝：数组与对象复制一层，deep时逐层复制，函数等共用
+        public Expr Dup(bool deep = true)
         {
-            if (Tp == TP.Arr) return new Expr(TP.Arr, List!.Select(e => e.Dup()).ToList(), Src);
+            if (Tp == TP.Arr) return new Expr(TP.Arr, List!.Select(e => deep ? e.Dup() : e).ToList(), Src);
             if (Tp == TP.Obj && Val!.GetType() == typeof(Obj))
             {
                 var n = new Obj(Obj().Parent);
-                lock (Obj().Map) foreach (var kv in Obj().Map) n.Map[kv.Key] = kv.Value.Dup();
+                lock (Obj().Map) foreach (var kv in Obj().Map) n.Map[kv.Key] = deep ? kv.Value.Dup() : kv.Value;
                 return new Expr(TP.Obj, n, Src);
             }
             return new Expr(Tp, Val, Src);
