@@ -27,7 +27,7 @@ class CreateRsaKey:Native{
         if(args.Count>0 && args[0].Tp==TP.Int){
             size=args[0].Int();
         }
-        RSA rsa=RSA.Create(size);
+        using RSA rsa=RSA.Create(size);
         String publicKey = rsa.ToXmlString(false);
         String privateKey = rsa.ToXmlString(true);
         List<Expr> list=new List<Expr>();

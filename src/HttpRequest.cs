@@ -65,7 +65,7 @@ class HttpRequest:Native{
                     s.Write(dt,0,dt.Length);
                 }
             }
-            HttpWebResponse res=(HttpWebResponse)req.GetResponse();
+            using HttpWebResponse res=(HttpWebResponse)req.GetResponse();
             if(args.Count>4 && args[4].ToBool()){
                 var bt=new List<byte>();
                 var rs=res.GetResponseStream();
@@ -85,7 +85,7 @@ class HttpRequest:Native{
             }
             return new Expr(TP.Str,r);
         }catch(HttpRequestException e){
-            return new Expr(TP.Str,e.Message);
+            return Expr.Err("http请求错误：："+e.Message);
         }catch(WebException e){
             try{
                 using(Stream s=e.Response.GetResponseStream()){
@@ -95,7 +95,7 @@ class HttpRequest:Native{
                 }
                 return new Expr(TP.Str,r);
             }catch(Exception){
-                return new Expr(TP.Str,e.Message);
+                return Expr.Err("http请求错误：："+e.Message);
             }
         }catch(Exception e){
             return Expr.Err("http请求错误：："+e.Message);

@@ -21,8 +21,8 @@ namespace Qing.Std
         }
 
         /// <summary>
-        /// Builds the JSON text by hand, handling each value type separately. Int and Float use
-        /// Convert.ToString, which follows the current culture.
+        /// Builds the JSON text by hand, handling each value type separately. Float is written with
+        /// the invariant culture, so the decimal separator is always '.'.
         /// </summary>
         public static string toJson(Expr e)
         {
@@ -33,7 +33,7 @@ namespace Qing.Std
                 case TP.Int:
                     return Convert.ToString(e.Int());
                 case TP.Float:
-                    return Convert.ToString(e.Float());
+                    return e.Float().ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case TP.Rune:
                     string sjt = "\"";
                     // Char2tranfer returns an escape sequence for characters that need one. On
@@ -187,7 +187,7 @@ namespace Qing.Std
                     else if(numVal == 1)
                     {
                         ret.Tp = TP.Float;
-                        ret.Val = decimal.Parse(str);
+                        ret.Val = decimal.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
                 return ret;

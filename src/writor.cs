@@ -136,8 +136,9 @@ namespace Qing.Std
                 {
                     string name = Path.GetFileName(folder);
                     string dest = Path.Combine(destFolder, name);
-                    // The result of the recursive call is discarded.
-                    CopyFolder(folder, dest, rewrite);
+                    // A failure inside the subfolder is passed on to the caller.
+                    Expr sub = CopyFolder(folder, dest, rewrite);
+                    if (sub.Tp == TP.Err) return sub;
                 }
                 return new Expr(TP.Bool, true);
             }
@@ -278,15 +279,14 @@ namespace Qing.Std
     {
         /// <summary>
         /// Returns the text after the last separator of the current platform. For example, on Linux
-        /// "/a/b/c.txt" gives "c.txt". On Windows, only '\\' is split, so a path joined with '/' is
-        /// returned whole.
+        /// "/a/b/c.txt" gives "c.txt". On Windows, both '\\' and '/' are split.
         /// </summary>
         public static string TakeLastName(string path)
         {
             if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
             {
                 //Windows系统目录斜杠用\
-                string[] dirs = path.Split('\\');
+                string[] dirs = path.Split('\\', '/');
                 return dirs[dirs.Length - 1];
             }
             else

@@ -92,6 +92,7 @@ public class BuiltinTests
                 @显示(@切换目录("d/"), @当前目录(), @文件绝对路径("x"), @切换目录("无/"))
                 """).Replace(d, "~");
             Assert.Equal("~ 真\n真真甲乙丙真丁\n真真丁丁\n真假真真\n真y[\"x\", \"e/\"][\"~/d2/x\", \"~/d2/e/\"]\n真真真真\n真假真真真假\n真~/d~/d/x假\n", o);
+            Assert.Contains("d5/e/y", Q.Err($"@创建目录(\"{d}/d5/e/\")\n@写文本文件(\"{d}/d5/e/y\", \"\")\n@复制文件(\"{d}/d/\", \"{d}/d5/\")"));
         }
         finally { Directory.SetCurrentDirectory(old); }
     }
