@@ -23,7 +23,7 @@ namespace Qing.Std
             // Names put on the context directly start with "@" for callables and "#" for library
             // objects. Scripts call them by these exact keys, so renaming a key breaks existing
             // scripts.
-            ctx.PutNow("@退出", new Expr(new Quite(), "标准输入"));
+            ctx.PutNow("@退出", new Expr(new Quit(), "标准输入"));
             ctx.PutNow("@显示", new Expr(new Print(), "标准输入"));
             ctx.PutNow("@获取输入", new Expr(new Ask(), "标准输入"));
             ctx.PutNow("@垃圾回收", new Expr(new JGC(), "标准输入"));

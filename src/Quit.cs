@@ -5,8 +5,8 @@ namespace Qing.Std;
 ///<summary>
 ///退出程序的函数
 ///</summary>
-class Quite:Native{
-    public Quite(){
+class Quit:Native{
+    public Quit(){
 
     }
 
