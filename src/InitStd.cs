@@ -137,7 +137,7 @@ namespace Qing.Std
             mathObj.Obj().PutNow("@乘方", new Expr(new MathPow(), "标准输入"));
             mathObj.Obj().PutNow("@平方根", new Expr(new MathSqrt(), "标准输入"));
             mathObj.Obj().PutNow("@随机数", new Expr(new MathRandom(), "标准输入"));
-            mathObj.Obj().PutNow("@随机数种子", new Expr(new MathRandomSeek(), "标准输入"));
+            mathObj.Obj().PutNow("@随机数种子", new Expr(new MathRandomSeed(), "标准输入"));
             // PI is stored as a decimal literal with 14 fractional digits. Scripts therefore get
             // this fixed precision, not Math.PI as a double.
             mathObj.Obj().PutNow("#PI", new Expr(TP.Float, 3.14159265358979m, "标准输入"));

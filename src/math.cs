@@ -305,7 +305,7 @@ namespace Qing.Std
         }
     }
 
-    internal class MathRandomSeek : Native
+    internal class MathRandomSeed : Native
     {
         public override string Name { get; set; } = "随机数种子";
         public override string Desc { get; set; } = "参数1-整数，返回空；以参数1为种子重设@随机数的生成器，同一种子给出同样的数";
