@@ -69,10 +69,10 @@ namespace Qing.Std
             ctx.PutNow("@复制文件", new Expr(new CopyFile(), "标准输入"));
 
             ctx.PutNow("@删除文件", new Expr(new DeleteFile(), "标准输入"));
-            ctx.PutNow("@切换目录", new Expr(new Fcd(), "标准输入"));
-            ctx.PutNow("@创建目录", new Expr(new Fdir(), "标准输入"));
-            ctx.PutNow("@目录列表", new Expr(new Fls(), "标准输入"));
-            ctx.PutNow("@文件绝对路径", new Expr(new Fabs(), "标准输入"));
+            ctx.PutNow("@切换目录", new Expr(new ChangeDir(), "标准输入"));
+            ctx.PutNow("@创建目录", new Expr(new CreateDir(), "标准输入"));
+            ctx.PutNow("@目录列表", new Expr(new ListDir(), "标准输入"));
+            ctx.PutNow("@文件绝对路径", new Expr(new AbsPath(), "标准输入"));
 
             //  时间&&定时任务库对象
 

@@ -211,7 +211,7 @@ namespace Qing.Std
     /// Changes the process-wide current directory. That in turn affects how every later relative
     /// path in these functions is resolved.
     /// </summary>
-    internal class Fcd : Native
+    internal class ChangeDir : Native
     {
         public override string Name { get; set; } = "切换目录";
         public override string Desc { get; set; } = "参数1-字符串，返回逻辑；将当前程序运行所处的目录改为参数1对应的路径";
@@ -242,7 +242,7 @@ namespace Qing.Std
         }
     }
 
-    internal class Fdir : Native
+    internal class CreateDir : Native
     {
         public override string Name { get; set; } = "创建目录";
         public override string Desc { get; set; } = "参数1-字符串，返回逻辑；根据参数1对应的路径，创建新的目录";
@@ -275,7 +275,7 @@ namespace Qing.Std
         }
     }
 
-    internal class Fls : Native
+    internal class ListDir : Native
     {
         /// <summary>
         /// Returns the text after the last separator of the current platform. For example, on Linux
@@ -350,7 +350,7 @@ namespace Qing.Std
         }
     }
 
-    internal class Fabs : Native
+    internal class AbsPath : Native
     {
         public override string Name { get; set; } = "文件绝对路径";
         public override string Desc { get; set; } = "参数1-字符串，返回字符串；返回参数1对应的绝对路径";
