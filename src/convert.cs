@@ -36,9 +36,9 @@ namespace Qing.Std
                     return e.Float().ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case TP.Rune:
                     string sjt = "\"";
-                    // Char2tranfer returns an escape sequence for characters that need one. On
+                    // EscapeChar returns an escape sequence for characters that need one. On
                     // null, the character is written as is.
-                    string? ggg = Parser.Char2tranfer(e.Char());
+                    string? ggg = Parser.EscapeChar(e.Char());
                     if (ggg == null)
                     {
                         ggg = e.Char().ToString();
@@ -46,7 +46,7 @@ namespace Qing.Std
                     sjt += ggg + "\"";
                     return sjt;
                 case TP.Str:
-                    return "\"" + Parser.FormStr(e.Str()) + "\"";
+                    return "\"" + Parser.EscapeStr(e.Str()) + "\"";
                 case TP.Arr:
                     StringBuilder sb = new StringBuilder();
                     sb.Append("[");

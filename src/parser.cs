@@ -20,13 +20,13 @@ namespace Qing.Lang
         static ScriptError Error(int line, string msg) => new ScriptError("第" + line + "行：" + msg);
 
         //字符串字面值中需要转义的字符返回其转义，否则返回null
-        public static string? Char2tranfer(char c) => c switch
+        public static string? EscapeChar(char c) => c switch
         {
             '"' => "\\\"", '\\' => "\\\\", '\n' => "\\n", '\r' => "\\r", '\t' => "\\t", '\b' => "\\b", '\f' => "\\f",
             _ => char.IsControl(c) ? "\\u" + ((int)c).ToString("X4") : null
         };
 
-        public static string FormStr(string s) => string.Concat(s.Select(c => Char2tranfer(c) ?? c.ToString()));
+        public static string EscapeStr(string s) => string.Concat(s.Select(c => EscapeChar(c) ?? c.ToString()));
 
         //整数文本返回0，小数文本返回1，否则返回-1
         public static int IsNumberStr(string s)

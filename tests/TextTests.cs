@@ -72,7 +72,7 @@ public class TextTests
     public void JsonRoundTrip()
     {
         var j = "{\"名\": \"小\\\"明\\n\\\\\", \"数\": [1, -2, 3.50, true, false, null], \"空\": {}, \"组\": []}";
-        Assert.Equal(j, Q.Run("@转Json(@解析Json(\"" + Parser.FormStr(j) + "\"))").Val.Str());
+        Assert.Equal(j, Q.Run("@转Json(@解析Json(\"" + Parser.EscapeStr(j) + "\"))").Val.Str());
     }
 
     [Theory]
