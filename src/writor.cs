@@ -21,7 +21,7 @@ namespace Qing.Std
                 return Expr.Err("移动文件函数的参数文件名必须为字符串");
             }
             string path = args[0].Str();
-            string f = args[1].Str();
+            string dest = args[1].Str();
             // Either kind of path passes this check, so a source that exists but fails both
             // branches below falls through and returns false rather than an error.
             if (!File.Exists(path) && !Directory.Exists(path))
@@ -39,7 +39,7 @@ namespace Qing.Std
                     // The destination string is passed through unchanged, and there is no
                     // overwrite option. Any failure from the platform, such as a destination that
                     // already exists, is returned as an error expression.
-                    dir.MoveTo(f);
+                    dir.MoveTo(dest);
                 }catch (Exception ex)
                 {
                     return Expr.Err(ex.Message);
@@ -51,8 +51,8 @@ namespace Qing.Std
                 //移动文件
                 try
                 {
-                    var fff = new FileInfo(path);
-                    fff.MoveTo(f); 
+                    var file = new FileInfo(path);
+                    file.MoveTo(dest); 
                 }catch (Exception ex)
                 {
                     return Expr.Err(ex.Message);
@@ -84,25 +84,25 @@ namespace Qing.Std
                 return Expr.Err("移动文件函数的参数文件名必须为字符串");
             }
             string path = args[0].Str();
-            string f = args[1].Str();
-            bool overrite = false;
+            string dest = args[1].Str();
+            bool overwrite = false;
             if (args.Count>2)
             {
-                overrite = args[2].ToBool();
+                overwrite = args[2].ToBool();
             }
             // Both paths must end in '/' for a folder copy, and both must lack it for a file copy.
             // Mixed forms fall through to false.
-            if (path.EndsWith('/') && f.EndsWith('/') && Directory.Exists(path))
+            if (path.EndsWith('/') && dest.EndsWith('/') && Directory.Exists(path))
             {
                 //复制目录
-                return CopyFolder(path, f, overrite);
+                return CopyFolder(path, dest, overwrite);
             }
-            else if (!path.EndsWith('/') && !f.EndsWith('/') && File.Exists(path))
+            else if (!path.EndsWith('/') && !dest.EndsWith('/') && File.Exists(path))
             {
                 //复制文件
                 try
                 {
-                    File.Copy(path, f, overrite);
+                    File.Copy(path, dest, overwrite);
                 }
                 catch (Exception ex)
                 {
@@ -194,8 +194,8 @@ namespace Qing.Std
                 //删除文件
                 try
                 {
-                    var fff = new FileInfo(args[0].Str());
-                    fff.Delete();
+                    var file = new FileInfo(args[0].Str());
+                    file.Delete();
                 }catch (Exception ex)
                 {
                     return Expr.Err(ex.Message);
@@ -317,36 +317,32 @@ namespace Qing.Std
             }
             // Files come first, then directories. Directory entries get a trailing '/' so scripts
             // can pass them straight back to the directory-aware functions.
-            string[] ffs = Directory.GetFiles(path);
-            string[] fds = Directory.GetDirectories(path);
-            List<Expr> fer = new List<Expr>();
+            string[] files = Directory.GetFiles(path);
+            string[] dirs = Directory.GetDirectories(path);
+            List<Expr> names = new List<Expr>();
             if(args.Count > 1 && args[1].ToBool())
             {
-                foreach (string g in ffs)
+                foreach (string file in files)
                 {
-                    fer.Add(new Expr(TP.Str, g));
+                    names.Add(new Expr(TP.Str, file));
                 }
-                foreach (string g in fds)
+                foreach (string dir in dirs)
                 {
-                    fer.Add(new Expr(TP.Str, g + "/"));
+                    names.Add(new Expr(TP.Str, dir + "/"));
                 }
             }
             else
             {
-                foreach (string g in ffs)
+                foreach (string file in files)
                 {
-                    fer.Add(new Expr(TP.Str, TakeLastName(g)));
+                    names.Add(new Expr(TP.Str, TakeLastName(file)));
                 }
-                foreach (string g in fds)
+                foreach (string dir in dirs)
                 {
-                    fer.Add(new Expr(TP.Str, TakeLastName(g) + "/"));
+                    names.Add(new Expr(TP.Str, TakeLastName(dir) + "/"));
                 }
             }
-            Expr ret =new Expr(TP.Arr, fer);
-            // List is set again after construction so the array result always carries its element
-            // list.
-            ret.List = fer;
-            return ret;
+            return new Expr(TP.Arr, names);
         }
     }
 
@@ -364,14 +360,14 @@ namespace Qing.Std
             {
                 return Expr.Err("文件绝对路径函数的参数路径必须为字符串");
             }
-            string ff = args[0].Str();
+            string path = args[0].Str();
             // Relative paths are joined to the current directory by hand before GetFullPath,
             // matching the rule the file functions use.
-            if (!(ff.StartsWith("/") || ff.Contains(":"))) 
+            if (!(path.StartsWith("/") || path.Contains(":"))) 
             {
-                ff = Directory.GetCurrentDirectory() + "/" + ff;
+                path = Directory.GetCurrentDirectory() + "/" + path;
             }
-            return new Expr(TP.Str, Path.GetFullPath(ff));
+            return new Expr(TP.Str, Path.GetFullPath(path));
         }
     }
 
