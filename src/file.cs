@@ -140,13 +140,11 @@ namespace Qing.Std
                 // truncates an existing file.
                 append = args[2].ToBool();
             }
-            bool bRet = false; 
             using (var binaryWriter = new BinaryWriter(new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write)))
             {
                 binaryWriter.Write(args[1].Bin());
-                bRet = true;
             }
-            return new Expr(TP.Bool,bRet, "标准输入");
+            return new Expr(TP.Bool,true, "标准输入");
         }
     }
 
@@ -182,15 +180,13 @@ namespace Qing.Std
             {
                 append = args[2].ToBool();
             }
-            bool bRet = false;
             using (var binaryWriter = new BinaryWriter(new FileStream(path, append ? FileMode.Append : FileMode.Create, FileAccess.Write)))
             {
-                // Encoding.Default on .NET 8 is UTF-8 without a BOM. The bytes go through
+                // Encoding.Default on .NET is UTF-8 without a BOM. The bytes go through
                 // BinaryWriter.Write(byte[]), so no length prefix is written.
                 binaryWriter.Write(System.Text.Encoding.Default.GetBytes(args[1].Str()));
-                bRet = true;
             }
-            return new Expr(TP.Bool, bRet, "标准输入");
+            return new Expr(TP.Bool, true, "标准输入");
         }
     }
 
