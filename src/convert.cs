@@ -35,16 +35,14 @@ namespace Qing.Std
                 case TP.Float:
                     return e.Float().ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case TP.Rune:
-                    string sjt = "\"";
                     // EscapeChar returns an escape sequence for characters that need one. On
                     // null, the character is written as is.
-                    string? ggg = Parser.EscapeChar(e.Char());
-                    if (ggg == null)
+                    string? esc = Parser.EscapeChar(e.Char());
+                    if (esc == null)
                     {
-                        ggg = e.Char().ToString();
+                        esc = e.Char().ToString();
                     }
-                    sjt += ggg + "\"";
-                    return sjt;
+                    return "\"" + esc + "\"";
                 case TP.Str:
                     return "\"" + Parser.EscapeStr(e.Str()) + "\"";
                 case TP.Arr:
@@ -131,7 +129,7 @@ namespace Qing.Std
             if (node is JsonArray jsonArray)
             {
                 List<Expr>  newList= new List<Expr>();
-                foreach (var e in jsonArray as JsonArray)
+                foreach (var e in jsonArray)
                 {
                     // Null elements are passed on with `!` and read as None below.
                     newList.Add( JsonNode2Expr(e!));
@@ -139,11 +137,11 @@ namespace Qing.Std
                 ret.Tp = TP.Arr;
                 ret.List = newList;
                 return ret;
-            }else if (node is JsonObject jsonObject1)
+            }else if (node is JsonObject jsonObject)
             {
                 // Parsed objects are bound to the user context.
                 Obj obj = new Obj(Env.UsrCtx);
-                foreach (var kp in jsonObject1 as JsonObject)
+                foreach (var kp in jsonObject)
                 {
                     obj.Map["#" + kp.Key] = JsonNode2Expr(kp.Value!);
                 }
