@@ -33,7 +33,7 @@ class HttpRequest:Native{
         }
         var r="";
         try{
-            HttpWebRequest req=(HttpWebRequest)WebRequest.CreateHttp(args[1].Str());
+            HttpWebRequest req=WebRequest.CreateHttp(args[1].Str());
             req.Proxy=null;
             req.Method=args[0].Str();
             var data="";

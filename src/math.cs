@@ -279,7 +279,7 @@ namespace Qing.Std
             {
                 // The square root is computed in double and then cast to decimal. A negative input
                 // gives NaN, and the cast to decimal throws on it.
-                return new Expr(TP.Float, (decimal)Math.Sqrt((double)args[0].Int()));
+                return new Expr(TP.Float, (decimal)Math.Sqrt(args[0].Int()));
             }
             else if (args[0].Tp == TP.Float)
             {
