@@ -138,9 +138,8 @@ namespace Qing.Std
             mathObj.Obj().PutNow("@平方根", new Expr(new MathSqrt(), "标准输入"));
             mathObj.Obj().PutNow("@随机数", new Expr(new MathRandom(), "标准输入"));
             mathObj.Obj().PutNow("@随机数种子", new Expr(new MathRandomSeed(), "标准输入"));
-            // PI is stored as a decimal literal with 14 fractional digits. Scripts therefore get
-            // this fixed precision, not Math.PI as a double.
-            mathObj.Obj().PutNow("#PI", new Expr(TP.Float, 3.14159265358979m, "标准输入"));
+            // PI is Math.PI as a decimal, which keeps 14 fractional digits (3.14159265358979).
+            mathObj.Obj().PutNow("#PI", new Expr(TP.Float, (decimal)Math.PI, "标准输入"));
             mathObj.Obj().PutNow("@tan", new Expr(new MathTan(), "标准输入"));
             mathObj.Obj().PutNow("@sin", new Expr(new MathSin(), "标准输入"));
             mathObj.Obj().PutNow("@cos", new Expr(new MathCos(), "标准输入"));

@@ -115,7 +115,7 @@ namespace Qing.Std.Extra
 
         internal static Expr Make(string name, int[] p, DateTime d)
         {
-            try { return new Expr(TP.Date, new DateTime(p[0], p[1], p[2], p[3], p[4], p[5], p[6], d.Kind).AddTicks(d.Ticks % 10000)); }
+            try { return new Expr(TP.Date, new DateTime(p[0], p[1], p[2], p[3], p[4], p[5], p[6], d.Kind).AddTicks(d.Ticks % TimeSpan.TicksPerMillisecond)); }
             catch (ArgumentException) { return Expr.Err($"#时间库@{name}函数的时间不存在"); }
         }
     }
