@@ -49,7 +49,6 @@ namespace Qing.Std
             ctx.PutNow("@并行锁", new Expr(new Lock(), "标准输入"));
 
             //  以上是独立的函数（不属于任何库对象）
-            //  接下来实现这些库对象
 
             //  目录操作库对象
 
