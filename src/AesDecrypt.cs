@@ -36,7 +36,7 @@ class AesDecrypt:Native{
         if(args.Count>2 && args[2].Tp==TP.Str){
             iv=args[2].Str();
         }
-        String encryptData=SecurityUtil.AesDecrypt(data, secretKey, iv);
-        return new Expr(TP.Str,encryptData);
+        String decryptData=SecurityUtil.AesDecrypt(data, secretKey, iv);
+        return new Expr(TP.Str,decryptData);
     }
 }

@@ -36,7 +36,7 @@ class DesDecrypt:Native{
         if(args.Count>2 && args[2].Tp==TP.Str){
             iv=args[2].Str();
         }
-        String encryptData=SecurityUtil.DesDecrypt(data, secretKey, iv);
-        return new Expr(TP.Str,encryptData);
+        String decryptData=SecurityUtil.DesDecrypt(data, secretKey, iv);
+        return new Expr(TP.Str,decryptData);
     }
 }

@@ -31,7 +31,7 @@ class RsaDecrypt:Native{
         }
         String data=args[0].Str();
         String secretKey = args[1].Str();
-        String encryptData=SecurityUtil.RsaDecrypt(data, secretKey);
-        return new Expr(TP.Str,encryptData);
+        String decryptData=SecurityUtil.RsaDecrypt(data, secretKey);
+        return new Expr(TP.Str,decryptData);
     }
 }
