@@ -26,7 +26,7 @@ namespace Qing.Std
             ctx.PutNow("@退出", new Expr(new Quit(), "标准输入"));
             ctx.PutNow("@显示", new Expr(new Print(), "标准输入"));
             ctx.PutNow("@获取输入", new Expr(new Ask(), "标准输入"));
-            ctx.PutNow("@垃圾回收", new Expr(new JGC(), "标准输入"));
+            ctx.PutNow("@垃圾回收", new Expr(new CollectGarbage(), "标准输入"));
             ctx.PutNow("@清屏", new Expr(new Clear(), "标准输入"));
             ctx.PutNow("@调用命令", new Expr(new CallCmd(), "标准输入"));
             ctx.PutNow("@关于", new Expr(new About(), "标准输入"));

@@ -26,7 +26,7 @@ namespace Qing.Std
         }
     }
 
-    class JGC : Native
+    class CollectGarbage : Native
     {
         public override string Name { get; set; } = "垃圾回收";
         public override string Desc { get; set; } = "无参，返回空；进行一次垃圾回收";
